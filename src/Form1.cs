@@ -32,6 +32,7 @@ namespace Updater
                 if(proc.ProcessName.StartsWith("SmartMirror"))
                 {
                     proc.Kill();
+                    proc.WaitForExit();
                     break;
                 }
             }
@@ -85,7 +86,7 @@ namespace Updater
                     }
                 }
             }
-            catch(Exception ex) { }
+            catch(Exception ex) { ImageList.Clear(); }
 
             try
             {
@@ -106,7 +107,7 @@ namespace Updater
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { VideoList.Clear(); }
 
 
             for (int i = 0; i < ImageList.Count; ++i)
@@ -218,6 +219,8 @@ namespace Updater
         private void DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             --DownloadIndex;
+            if (e.Error != null || e.Cancelled)
+                File.Delete((string)e.UserState);
         }
 
         private void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -234,7 +237,7 @@ namespace Updater
                 WC.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressChanged);
                 try
                 {
-                    WC.DownloadFileAsync(new Uri(link), file);
+                    WC.DownloadFileAsync(new Uri(link), file, file);
                     ++DownloadIndex;
                     DownloadState = true;
                     return true;
@@ -252,7 +255,9 @@ namespace Updater
 
             try
             {
-                version = Convert.ToInt32(GetStringData(Path + "/version"));
+                string res = GetStringData(Path + "/version");
+                if (res != "-1")
+                    version = Convert.ToInt32(res);
             }
             catch (Exception ex)
             {
