@@ -196,9 +196,7 @@ namespace Updater
                 request.Timeout = 2000;
                 using (HttpWebResponse resp = request.GetResponse() as HttpWebResponse)
                 {
-                    HttpStatusCode status = resp.StatusCode;
-                    Stream respStream = resp.GetResponseStream();
-                    using (StreamReader sr = new StreamReader(respStream))
+                    using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
                     {
                         text = sr.ReadToEnd();
                     }
