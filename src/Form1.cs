@@ -15,7 +15,7 @@ namespace Updater
     public partial class Form1 : Form
     {
         private bool DownloadState = false;
-        private int DownloadIndex = 0;
+        private int DownloadCount = 0;
         private string Path = "localhost";
         private List<string> VideoList = new List<string>();
         private List<string> ImageList = new List<string>();
@@ -216,7 +216,7 @@ namespace Updater
 
         private void DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            --DownloadIndex;
+            --DownloadCount;
             if (e.Error != null || e.Cancelled)
                 File.Delete((string)e.UserState);
         }
@@ -236,7 +236,7 @@ namespace Updater
                 try
                 {
                     WC.DownloadFileAsync(new Uri(link), file, file);
-                    ++DownloadIndex;
+                    ++DownloadCount;
                     DownloadState = true;
                     return true;
                 }
@@ -277,7 +277,7 @@ namespace Updater
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-            if(DownloadState && DownloadIndex == 0)
+            if(DownloadState && DownloadCount == 0)
             {
                 RunService();
                 Application.Exit();
