@@ -16,7 +16,7 @@ namespace Updater
     {
         private bool DownloadState = false;
         private int DownloadCount = 0;
-        private string Path = "localhost";
+        private string ServerUrl = "localhost";
         private List<string> VideoList = new List<string>();
         private List<string> ImageList = new List<string>();
 
@@ -39,9 +39,9 @@ namespace Updater
             
             if (!File.Exists("./URL.txt"))
                 File.WriteAllText("./URL.txt", "localhost", Encoding.UTF8);
-            Path = File.ReadAllText("./URL.txt", Encoding.UTF8);
-            if (Path.Length > 0 && Path.LastIndexOf('/') == Path.Length - 1)
-                Path = Path.Substring(0, Path.Length - 1);
+            ServerUrl = File.ReadAllText("./URL.txt", Encoding.UTF8);
+            if (ServerUrl.Length > 0 && ServerUrl.LastIndexOf('/') == ServerUrl.Length - 1)
+                ServerUrl = ServerUrl.Substring(0, ServerUrl.Length - 1);
 
             CheckDirectory();
             CheckList();
@@ -50,14 +50,14 @@ namespace Updater
 
             try
             {
-                res = GetStringData(Path + "/item/Info");
+                res = GetStringData(ServerUrl + "/item/Info");
                 jarr = JArray.Parse(res);
                 if (res != "-1")
                 {
                     for (int i = 0; i < jarr.Count; ++i)
                     {
                         string filename = jarr[i]["name"].ToString();
-                        string url = Path + "/item/" + filename;
+                        string url = ServerUrl + "/item/" + filename;
                         string info = "./" + filename;
                         if (IsInsideFolder(".", info))
                             CheckFile(url, info);
@@ -69,14 +69,14 @@ namespace Updater
 
             try
             {
-                res = GetStringData(Path + "/image/Info");
+                res = GetStringData(ServerUrl + "/image/Info");
                 jarr = JArray.Parse(res);
                 if (res != "-1")
                 {
                     for (int i = 0; i < jarr.Count; ++i)
                     {
                         string filename = jarr[i]["name"].ToString();
-                        string url = Path + "/image/" + filename;
+                        string url = ServerUrl + "/image/" + filename;
                         string info = "./Image/" + filename;
                         if (IsInsideFolder("./Image", info))
                             CheckFile(url, info);
@@ -90,14 +90,14 @@ namespace Updater
 
             try
             {
-                res = GetStringData(Path + "/video/Info");
+                res = GetStringData(ServerUrl + "/video/Info");
                 jarr = JArray.Parse(res);
                 if (res != "-1")
                 {
                     for (int i = 0; i < jarr.Count; ++i)
                     {
                         string filename = jarr[i]["name"].ToString();
-                        string url = Path + "/video/" + filename;
+                        string url = ServerUrl + "/video/" + filename;
                         string info = "./Video/" + filename;
                         if (IsInsideFolder("./Video", info))
                             CheckFile(url, info);
@@ -126,8 +126,8 @@ namespace Updater
         {
             try
             {
-                string root = System.IO.Path.GetFullPath(baseDir).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
-                string full = System.IO.Path.GetFullPath(target);
+                string root = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                string full = Path.GetFullPath(target);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
@@ -253,7 +253,7 @@ namespace Updater
 
             try
             {
-                string res = GetStringData(Path + "/version");
+                string res = GetStringData(ServerUrl + "/version");
                 if (res != "-1")
                     version = Convert.ToInt32(res);
             }
